@@ -119,7 +119,7 @@ namespace ZenviRex.Handlers
                         {
                             using (var s = await client.GetStreamAsync(url))
                             {
-                                await using (var fs = new FileStream(target, FileMode.Create))
+                                using (var fs = new FileStream(target, FileMode.Create))
                                 {
                                     s.CopyTo(fs);
                                 }

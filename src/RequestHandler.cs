@@ -7,7 +7,7 @@ namespace ZenviRex.Handlers
         private static RequestHandler? _instance;
         public static RequestHandler GetInstance() => _instance ??= new();
 
-        private readonly string URL = "https://api.launcher.example";
+        private readonly string URL = Environment.GetEnvironmentVariable("LAUNCHER_API_URL") ?? "https://api.launcher.example";
 
         private RequestHandler()
         {
