@@ -50,7 +50,7 @@ namespace ZenviRex.Handlers
                 if (path.EndsWith(".exe"))
                 {
                     long modified = file["lastModifed"];
-                    newest += modified;
+                    newest = Math.Max(newest, modified);
                 }
             }
 

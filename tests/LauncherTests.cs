@@ -34,7 +34,7 @@ namespace ZenviRex.Tests
         public void RemoteVersionCountsOnlyExeEntries()
         {
             object manifest = JsonConvert.DeserializeObject(
-                "{'files':[{'path':'a.exe','size':5,'lastModifed':1000},{'path':'b.jar','size':7,'lastModifed':2000}]}")!;
+                "{'files':[{'path':'a.exe','size':5,'lastModifed':1000},{'path':'b.jar','size':7,'lastModifed':2000},{'path':'c.exe','size':0,'lastModifed':9}]}")!;
             Assert.Equal(5, FileHandler.GetInstance().GetRemoteClientSize(manifest));
             Assert.Equal(1000, FileHandler.GetInstance().GetRemoteClientLastModified(manifest));
         }

@@ -17,7 +17,7 @@ namespace LauncherApi
 
         public static void Main(string[] args)
         {
-            new LauncherApiServer(args[0], args.Length > 1 ? args[1] : "http://127.0.0.1:5080/").Start();
+            new LauncherApiServer(args[0], "http://127.0.0.1:5080/").Start();
             Thread.Sleep(Timeout.Infinite);
         }
 
